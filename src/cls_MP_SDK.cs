@@ -2743,7 +2743,7 @@ namespace Lib_MP_Communication
         public void IncreaseSSCWith1()
         {
             m_i64SCC++;
-            m_strSCC = m_i64SCC.ToString("X2");
+            m_strSCC = m_i64SCC.ToString("X16");
         }
 
         public byte[] SelectFile(string FileNo)
