@@ -66,5 +66,39 @@ namespace Lib_MP_Communication.Tests
             m_objReader.DisconnectToDeviceByUSB();
             Assert.False(m_objReader.bUSBStates);
         }
+        [Fact]
+        public void NothingIsLoggedWhenTheLogIsOff()
+        {
+            m_objReader.RecordCommunicationLog = false;
+            m_objReader.ISO14443A_GetUID();
+
+            Assert.Equal(1, m_i32Received);
+            Assert.Equal("", m_objReader.CommunicationLogs);
+        }
+
+        [Fact]
+        public void LockedMessagesHideTheBytes()
+        {
+            m_objReader.LockMessage = true;
+            m_objReader.ISO14443A_GetUID();
+
+            Assert.Contains("TX_0000> Data Lock", m_objReader.CommunicationLogs);
+            Assert.Contains("RX_0000> Data Lock", m_objReader.CommunicationLogs);
+            Assert.DoesNotContain("AE", m_objReader.CommunicationLogs);
+        }
+
+        [Fact]
+        public void ClearingTheLogRestartsItsNumbering()
+        {
+            m_objReader.ISO14443A_GetUID();
+            m_objReader.General_GetFirmwareVersion();
+            string strLogs = m_objReader.CommunicationLogs;
+            Assert.True(strLogs.IndexOf("RX_0001> AE 00 02 00 01 AD") < strLogs.IndexOf("RX_0000> AE 00 02 01 00 AD"));
+
+            m_objReader.CommunicationLogs = "";
+            Assert.Equal("", m_objReader.CommunicationLogs);
+            m_objReader.General_GetFirmwareVersion();
+            Assert.Contains("RX_0000> AE 00 02 00 01 AD", m_objReader.CommunicationLogs);
+        }
     }
 }
