@@ -919,7 +919,7 @@ namespace Lib_MP_Communication
                     }
 
                     i32Counter++;
-                    if (i32Counter > 2000000)
+                    if (i32Counter > 100)
                     {
                         return;
                     }

@@ -77,5 +77,24 @@ namespace Lib_MP_Communication.Tests
             Assert.False(objOther.ConnectToDevice("127.0.0.1", i32Port));
             objOther.Disconnect();
         }
+
+        [Fact]
+        public void CommandReturnsWhenTheReaderStaysSilent()
+        {
+            TcpListener objSilent = new TcpListener(IPAddress.Loopback, 0);
+            objSilent.Start();
+            cls_MP_SDK objOther = new cls_MP_SDK("COM1");
+            Assert.True(objOther.ConnectToDevice("127.0.0.1", ((IPEndPoint)objSilent.LocalEndpoint).Port));
+            Socket objQuiet = objSilent.AcceptSocket();
+
+            Thread thrCommand = new Thread(objOther.ISO14443A_GetUID) { IsBackground = true };
+            thrCommand.Start();
+            bool bReturned = thrCommand.Join(10000);
+
+            objOther.Disconnect();
+            objQuiet.Close();
+            objSilent.Stop();
+            Assert.True(bReturned);
+        }
     }
 }
