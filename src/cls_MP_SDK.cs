@@ -881,6 +881,8 @@ namespace Lib_MP_Communication
 
             while (true)
             {
+                if (!m_bTCPCommunication) return;
+
                 try
                 {
                     if (m_objTCP.Available > 0)
