@@ -513,6 +513,7 @@ namespace Lib_MP_Communication
         public bool ConnectToDevice(string strIP, int i32Port)
         {
             bool bStatus = true;
+            if (m_objTCP != null) m_objTCP.Close();
             m_objTCP = new TcpClient();
 
             try
@@ -529,6 +530,8 @@ namespace Lib_MP_Communication
                 bool success = result.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(1d));
                 if (!success)
                 {
+                    m_objTCP.Close();
+                    m_objTCP = null;
                     return false;
                 }
                 m_objTCP.EndConnect(result);
@@ -539,6 +542,8 @@ namespace Lib_MP_Communication
             }
             catch
             {
+                m_objTCP.Close();
+                m_objTCP = null;
                 return false;
             }
             return bStatus;

@@ -75,6 +75,11 @@ namespace Lib_MP_Communication.Tests
 
             cls_MP_SDK objOther = new cls_MP_SDK("COM1");
             Assert.False(objOther.ConnectToDevice("127.0.0.1", i32Port));
+
+            // the failed link is dropped: commands go to the serial port again, which is closed here
+            objOther.RecordCommunicationLog = true;
+            objOther.General_GetFirmwareVersion();
+            Assert.Equal("", objOther.CommunicationLogs);
             objOther.Disconnect();
         }
 
