@@ -837,7 +837,7 @@ namespace Lib_MP_Communication
                 {
                     if (m_objTCP.Available > 0)
                     {
-                        Size = m_objTCP.Available;
+                        Size = Math.Min(m_objTCP.Available, RxDatas.Length);
                         m_objTCP.Client.ReceiveTimeout = 10;
                         m_objTCP.GetStream().Read(RxDatas, 0, Size);
 
@@ -892,7 +892,7 @@ namespace Lib_MP_Communication
                 {
                     if (m_objTCP.Available > 0)
                     {
-                        Size = m_objTCP.Available;
+                        Size = Math.Min(m_objTCP.Available, RxDatas.Length);
                         m_objTCP.Client.ReceiveTimeout = 10;
                         m_objTCP.GetStream().Read(RxDatas, 0, Size);
 
