@@ -389,7 +389,7 @@ namespace Lib_MP_Communication
             for (int i = 0; i < byFrame.Length; i++)
             {
                 strTX += byFrame[i].ToString("X2") + " ";
-                sendBytes[i] = (byte)(byFrame[i]);
+                sendBytes[i] = byFrame[i];
             }
 
             if (m_bLockMessage) strTX = "Data Lock";
@@ -417,7 +417,7 @@ namespace Lib_MP_Communication
             for (int i = 0; i < byFrame.Length; i++)
             {
                 strTX += byFrame[i].ToString("X2") + " ";
-                sendBytes[i] = (byte)(byFrame[i]);
+                sendBytes[i] = byFrame[i];
             }
 
             if (m_bLockMessage) strTX = "Data Lock";
@@ -441,7 +441,7 @@ namespace Lib_MP_Communication
             for (int i = 0; i < byFrame.Length; i++)
             {
                 strTX += byFrame[i].ToString("X2") + " ";
-                sendBytes[i] = (byte)(byFrame[i]);
+                sendBytes[i] = byFrame[i];
             }
 
             if (m_bLockMessage) strTX = "Data Lock";
@@ -614,7 +614,7 @@ namespace Lib_MP_Communication
 
             if (i32Len != 0) return;
 
-            m_byRxDatas = new byte[(UInt32)RawData[3] + 4];
+            m_byRxDatas = new byte[RawData[3] + 4];
 
             if (m_byRxDatas.Length == 4)
             {
@@ -631,9 +631,7 @@ namespace Lib_MP_Communication
                     string strMessage = "";
                     temp = 0;
 
-                    int i32Temp;
-                    i32Temp = RawData[3] - 2;
-                    m_byRxDatas = new byte[i32Temp];
+                    m_byRxDatas = new byte[RawData[3] - 2];
 
                     for (int j = 0; j < RawData[3] - 2; j++)
                     {
@@ -2376,7 +2374,6 @@ namespace Lib_MP_Communication
 
         public void EPassport_Authenticate2(byte[] byAuthResp_Data)
         {
-            string strRNDIC = m_strRNDICC;
             string strRNDIC1 = "";
             string strKEnc = "0B4F80323EB3191CB04970CB4052790B";
             string strKMac = "0B795240CB7049B01C19B33E32804F0B";
@@ -2527,8 +2524,7 @@ namespace Lib_MP_Communication
 
             int block_count;
             int u32_i, u8_j;
-            byte[] Sending_IV = new byte[8];
-            IV = Sending_IV;
+            IV = new byte[8];
             IV_Write = new byte[8];
 
             for (int i = 0; i < 8; i++)
@@ -2612,16 +2608,14 @@ namespace Lib_MP_Communication
 
         public byte[] EPassport_Authenticate1(string strRNDICC, string strMRZ_Info)
         {
-            string MRZ_INFO = strMRZ_Info;
             m_strRNDICC = strRNDICC;
-            string RND_ICC = strRNDICC;
 
             string DG2 = "781723860C06C226";
             string RND_IFD = "0B795240CB7049B01C19B33E32804F0B";
 
             byte[] hash;
 
-            string Source = DG2 + RND_ICC + RND_IFD;
+            string Source = DG2 + strRNDICC + RND_IFD;
 
             byte[] Src1 = new byte[Source.Length / 2];
             byte[] Src2 = new byte[Source.Length / 2];
@@ -2632,7 +2626,7 @@ namespace Lib_MP_Communication
             byte[] Key_2 = new byte[20];
 
             sha1.Initialize();
-            hash = sha1.ComputeHash(System.Text.Encoding.Default.GetBytes(MRZ_INFO));
+            hash = sha1.ComputeHash(Encoding.Default.GetBytes(strMRZ_Info));
 
             MemCopy(hash1, hash, 16);
 
@@ -2794,7 +2788,6 @@ namespace Lib_MP_Communication
         {
             string strPaddingData = "0CB0000080000000";
             string strChecksumData, strChecksumData2;
-            byte[] byChecksumData = new byte[8];
             string strPaddingHeader2 = "970104";
             IncreaseSSCWith1();
 
@@ -2814,7 +2807,6 @@ namespace Lib_MP_Communication
         {
             string strPaddingData = "0CB0000480000000";
             string strChecksumData, strChecksumData2;
-            byte[] byChecksumData = new byte[8];
             string strReadLen = BitConverter.GetBytes(i32Len)[0].ToString("X2");
             string strPaddingHeader2 = "9701" + strReadLen;
 
@@ -2839,7 +2831,6 @@ namespace Lib_MP_Communication
 
             string strPaddingData = "0CB0" + strOffsetHigh + strOffsetLow + "80000000";
             string strChecksumData, strChecksumData2;
-            byte[] byChecksumData = new byte[8];
 
             string strReadLen = BitConverter.GetBytes(i32Len)[0].ToString("X2");
             string strPaddingHeader2 = "9701" + strReadLen;
@@ -2959,14 +2950,14 @@ namespace Lib_MP_Communication
             tdes.Padding = PaddingMode.None;
             tdes.IV = new byte[8];
             tdes.CreateDecryptor().TransformBlock(byINT316, 0, byINT316.Length, byINT117, 0);
-            if (Convert.ToInt32(byINT117[1]) + 2 > m_byReadData.Length)
+            if (byINT117[1] + 2 > m_byReadData.Length)
                 throw new ArgumentException("Invalid response length.", "byResp");
-            m_i32ReadDataSize = Convert.ToInt32(byINT117[1]) + 2;
+            m_i32ReadDataSize = byINT117[1] + 2;
 
             for (int i = 0; i < 4; i++)
                 m_byReadData[i] = byINT117[i];
 
-            return ReadData2(Convert.ToInt32(byINT117[1]) + 2 - 4);
+            return ReadData2(byINT117[1] + 2 - 4);
         }
 
         public byte[] AnalyzeRead2(byte[] byResp)
