@@ -594,8 +594,8 @@ namespace Lib_MP_Communication
             if (USBInterface.usbBuffer.Count == 0) return;
 
             byte[] RawData = ((byte[])USBInterface.usbBuffer[0]);
-            int temp = 0;
-            string s = "";
+            int i32RxIndex = 0;
+            string strRecieve = "";
 
             if (RawData == null) return;
 
@@ -629,15 +629,15 @@ namespace Lib_MP_Communication
                 if ((m_i32USBFrameTimes <= 0) && (RawData[4] == 0) && (RawData[5] == 0xF0))
                 {
                     string strMessage = "";
-                    temp = 0;
+                    i32RxIndex = 0;
 
                     m_byRxDatas = new byte[RawData[3] - 2];
 
                     for (int j = 0; j < RawData[3] - 2; j++)
                     {
                         strMessage += RawData[j + 6].ToString("X2") + " ";
-                        m_byRxDatas[temp] = RawData[j + 6];
-                        temp++;
+                        m_byRxDatas[i32RxIndex] = RawData[j + 6];
+                        i32RxIndex++;
                     }
                     if (m_bLockMessage) strMessage = "Data Lock";
 
@@ -660,26 +660,26 @@ namespace Lib_MP_Communication
                         return;
                     }
 
-                    s = "";
-                    temp = 0;
+                    strRecieve = "";
+                    i32RxIndex = 0;
                     for (int j = 1; j < 65; j++)
                     {
-                        s += RawData[j].ToString("X2") + " ";
-                        m_byRxDatas[temp] = RawData[j];
-                        temp++;
+                        strRecieve += RawData[j].ToString("X2") + " ";
+                        m_byRxDatas[i32RxIndex] = RawData[j];
+                        i32RxIndex++;
                     }
                     if (USBInterface.usbBuffer.Count > 1)
                     {
                         frame = ((byte[])USBInterface.usbBuffer[1]);
                         for (int j = 1; j < 65; j++)
                         {
-                            s += frame[j].ToString("X2") + " ";
-                            m_byRxDatas[temp] = frame[j];
-                            temp++;
-                            if (temp == RawData[3] + 4)
+                            strRecieve += frame[j].ToString("X2") + " ";
+                            m_byRxDatas[i32RxIndex] = frame[j];
+                            i32RxIndex++;
+                            if (i32RxIndex == RawData[3] + 4)
                             {
-                                if (m_bLockMessage) s = "Data Lock";
-                                if (m_bEnableCommunicationLog) m_strCommunicationLogs = "RX_" + m_i32FrameInx.ToString("0000") + "> " + s + Environment.NewLine + m_strCommunicationLogs;
+                                if (m_bLockMessage) strRecieve = "Data Lock";
+                                if (m_bEnableCommunicationLog) m_strCommunicationLogs = "RX_" + m_i32FrameInx.ToString("0000") + "> " + strRecieve + Environment.NewLine + m_strCommunicationLogs;
                                 m_i32FrameInx++;
 
                                 USBInterface.usbBuffer.RemoveAt(1);
@@ -697,13 +697,13 @@ namespace Lib_MP_Communication
                         frame = ((byte[])USBInterface.usbBuffer[2]);
                         for (int j = 1; j < 65; j++)
                         {
-                            s += frame[j].ToString("X2") + " ";
-                            m_byRxDatas[temp] = frame[j];
-                            temp++;
-                            if (temp == RawData[3] + 4)
+                            strRecieve += frame[j].ToString("X2") + " ";
+                            m_byRxDatas[i32RxIndex] = frame[j];
+                            i32RxIndex++;
+                            if (i32RxIndex == RawData[3] + 4)
                             {
-                                if (m_bLockMessage) s = "Data Lock";
-                                if (m_bEnableCommunicationLog) m_strCommunicationLogs = "RX_" + m_i32FrameInx.ToString("0000") + "> " + s + Environment.NewLine + m_strCommunicationLogs;
+                                if (m_bLockMessage) strRecieve = "Data Lock";
+                                if (m_bEnableCommunicationLog) m_strCommunicationLogs = "RX_" + m_i32FrameInx.ToString("0000") + "> " + strRecieve + Environment.NewLine + m_strCommunicationLogs;
                                 m_i32FrameInx++;
 
                                 USBInterface.usbBuffer.RemoveAt(2);
@@ -722,13 +722,13 @@ namespace Lib_MP_Communication
                         frame = ((byte[])USBInterface.usbBuffer[3]);
                         for (int j = 1; j < 65; j++)
                         {
-                            s += frame[j].ToString("X2") + " ";
-                            m_byRxDatas[temp] = frame[j];
-                            temp++;
-                            if (temp == RawData[3] + 4)
+                            strRecieve += frame[j].ToString("X2") + " ";
+                            m_byRxDatas[i32RxIndex] = frame[j];
+                            i32RxIndex++;
+                            if (i32RxIndex == RawData[3] + 4)
                             {
-                                if (m_bLockMessage) s = "Data Lock";
-                                if (m_bEnableCommunicationLog) m_strCommunicationLogs = "RX_" + m_i32FrameInx.ToString("0000") + "> " + s + Environment.NewLine + m_strCommunicationLogs;
+                                if (m_bLockMessage) strRecieve = "Data Lock";
+                                if (m_bEnableCommunicationLog) m_strCommunicationLogs = "RX_" + m_i32FrameInx.ToString("0000") + "> " + strRecieve + Environment.NewLine + m_strCommunicationLogs;
                                 m_i32FrameInx++;
 
                                 USBInterface.usbBuffer.RemoveAt(3);
@@ -748,13 +748,13 @@ namespace Lib_MP_Communication
                         frame = ((byte[])USBInterface.usbBuffer[4]);
                         for (int j = 1; j < 65; j++)
                         {
-                            s += frame[j].ToString("X2") + " ";
-                            m_byRxDatas[temp] = frame[j];
-                            temp++;
-                            if (temp == RawData[3] + 4)
+                            strRecieve += frame[j].ToString("X2") + " ";
+                            m_byRxDatas[i32RxIndex] = frame[j];
+                            i32RxIndex++;
+                            if (i32RxIndex == RawData[3] + 4)
                             {
-                                if (m_bLockMessage) s = "Data Lock";
-                                if (m_bEnableCommunicationLog) m_strCommunicationLogs = "RX_" + m_i32FrameInx.ToString("0000") + "> " + s + Environment.NewLine + m_strCommunicationLogs;
+                                if (m_bLockMessage) strRecieve = "Data Lock";
+                                if (m_bEnableCommunicationLog) m_strCommunicationLogs = "RX_" + m_i32FrameInx.ToString("0000") + "> " + strRecieve + Environment.NewLine + m_strCommunicationLogs;
                                 m_i32FrameInx++;
 
                                 USBInterface.usbBuffer.RemoveAt(4);
@@ -774,12 +774,12 @@ namespace Lib_MP_Communication
 
                 for (int j = 1; j < RawData[3] + 4 + 1; j++)
                 {
-                    s += RawData[j].ToString("X2") + " ";
+                    strRecieve += RawData[j].ToString("X2") + " ";
                     m_byRxDatas[j - 1] = RawData[j];
                 }
 
-                if (m_bLockMessage) s = "Data Lock";
-                if (m_bEnableCommunicationLog) m_strCommunicationLogs = "RX_" + m_i32FrameInx.ToString("0000") + "> " + s + Environment.NewLine + m_strCommunicationLogs;
+                if (m_bLockMessage) strRecieve = "Data Lock";
+                if (m_bEnableCommunicationLog) m_strCommunicationLogs = "RX_" + m_i32FrameInx.ToString("0000") + "> " + strRecieve + Environment.NewLine + m_strCommunicationLogs;
                 m_i32FrameInx++;
 
                 USBInterface.usbBuffer.RemoveAt(0);
@@ -2753,8 +2753,8 @@ namespace Lib_MP_Communication
             string strChecksumData = "01" + FileNo + "800000000000";
             string strHeader;
             byte[] byChecksumData;
-            byte[] byT365;
-            byT365 = new byte[8];
+            byte[] byEncryptedData;
+            byEncryptedData = new byte[8];
 
             byChecksumData = HexStringToByteArray(strChecksumData);
 
@@ -2763,9 +2763,9 @@ namespace Lib_MP_Communication
             tdes.Mode = CipherMode.CBC;
             tdes.Padding = PaddingMode.None;
             tdes.IV = new byte[8];
-            tdes.CreateEncryptor().TransformBlock(byChecksumData, 0, byChecksumData.Length, byT365, 0);
+            tdes.CreateEncryptor().TransformBlock(byChecksumData, 0, byChecksumData.Length, byEncryptedData, 0);
 
-            string strDO87 = ("870901" + ByteArrayToHexString(byT365));
+            string strDO87 = ("870901" + ByteArrayToHexString(byEncryptedData));
             strHeader = (strPaddingData + strDO87);
 
             IncreaseSSCWith1();
@@ -2775,11 +2775,11 @@ namespace Lib_MP_Communication
             string strCCTE = ByteArrayToHexString(CalculateMac(byDataCheck, byKS_MAC, true));
             string strDO8E = ("8E08" + strCCTE);
 
-            string strINT314 = ("0CA4020C15" + strDO87 + strDO8E + "00");
-            byte[] byResult = new byte[strINT314.Length / 2];
+            string strCommand = ("0CA4020C15" + strDO87 + strDO8E + "00");
+            byte[] byResult = new byte[strCommand.Length / 2];
             for (int i = 0; i < byResult.Length; i++)
             {
-                byResult[i] = Convert.ToByte(strINT314.Substring(i * 2, 2), 16);
+                byResult[i] = Convert.ToByte(strCommand.Substring(i * 2, 2), 16);
             }
             return byResult;
         }
@@ -2797,10 +2797,10 @@ namespace Lib_MP_Communication
             string strCCTE = ByteArrayToHexString(CalculateMac(HexStringToByteArray(strChecksumData2), byKS_MAC, false));
             strDO8E = ("8E08" + strCCTE);
 
-            string strINT315 = ("0CB000000D970104" + strDO8E + "00");
-            byte[] strResult = HexStringToByteArray(strINT315);
+            string strCommand = ("0CB000000D970104" + strDO8E + "00");
+            byte[] byResult = HexStringToByteArray(strCommand);
             m_i32ReadDataSize = 0;
-            return strResult;
+            return byResult;
         }
 
         private byte[] ReadData2(Int32 i32Len)
@@ -2818,9 +2818,9 @@ namespace Lib_MP_Communication
             string strCCTE = ByteArrayToHexString(CalculateMac(HexStringToByteArray(strChecksumData2), byKS_MAC, false));
             strDO8E = ("8E08" + strCCTE);
 
-            string strINT315 = ("0CB000040D9701" + strReadLen + strDO8E + "00");
-            byte[] strResult = HexStringToByteArray(strINT315);
-            return strResult;
+            string strCommand = ("0CB000040D9701" + strReadLen + strDO8E + "00");
+            byte[] byResult = HexStringToByteArray(strCommand);
+            return byResult;
         }
 
         private byte[] ReadDataOffSet(Int32 i32Len, Int32 Offset)
@@ -2843,21 +2843,21 @@ namespace Lib_MP_Communication
             string strCCTE = ByteArrayToHexString(CalculateMac(HexStringToByteArray(strChecksumData2), byKS_MAC, false));
             strDO8E = ("8E08" + strCCTE);
 
-            string strINT315 = ("0CB0" + strOffsetHigh + strOffsetLow + "0D9701" + strReadLen + strDO8E + "00");
-            byte[] strResult = HexStringToByteArray(strINT315);
-            return strResult;
+            string strCommand = ("0CB0" + strOffsetHigh + strOffsetLow + "0D9701" + strReadLen + strDO8E + "00");
+            byte[] byResult = HexStringToByteArray(strCommand);
+            return byResult;
         }
 
         public byte[] AnalyzeRead1_ForDG2(byte[] byResp)
         {
             int i32Len = GetResponseDataLength(byResp, 1, 3, 4, m_byReadData.Length);
             IncreaseSSCWith1();
-            byte[] byINT316 = new byte[i32Len];
-            byte[] byINT117 = new byte[i32Len];
+            byte[] byEncryptedData = new byte[i32Len];
+            byte[] byDecryptedData = new byte[i32Len];
 
             for (int i = 0; i < i32Len; i++)
             {
-                byINT316[i] = byResp[i + 3];
+                byEncryptedData[i] = byResp[i + 3];
             }
 
             TripleDES tdes = TripleDES.Create();
@@ -2865,16 +2865,16 @@ namespace Lib_MP_Communication
             tdes.Mode = CipherMode.CBC;
             tdes.Padding = PaddingMode.None;
             tdes.IV = new byte[8];
-            tdes.CreateDecryptor().TransformBlock(byINT316, 0, byINT316.Length, byINT117, 0);
+            tdes.CreateDecryptor().TransformBlock(byEncryptedData, 0, byEncryptedData.Length, byDecryptedData, 0);
 
             m_i32ReadDataSize = ImagePackage;
 
             for (int i = 0; i < 4; i++)
-                m_byReadData[i] = byINT117[i];
+                m_byReadData[i] = byDecryptedData[i];
 
-            ImageTotalSize = byINT117[2];
+            ImageTotalSize = byDecryptedData[2];
             ImageTotalSize <<= 8;
-            ImageTotalSize += byINT117[3];
+            ImageTotalSize += byDecryptedData[3];
 
             ImageOffset = 4;
 
@@ -2902,12 +2902,12 @@ namespace Lib_MP_Communication
         {
             int i32Len = GetResponseDataLength(byResp, 2, 4, 0, m_byReadData.Length);
             IncreaseSSCWith1();
-            byte[] byINT316 = new byte[i32Len];
-            byte[] byINT117 = new byte[i32Len];
+            byte[] byEncryptedData = new byte[i32Len];
+            byte[] byDecryptedData = new byte[i32Len];
 
             for (int i = 0; i < i32Len; i++)
             {
-                byINT316[i] = byResp[i + 4];
+                byEncryptedData[i] = byResp[i + 4];
             }
 
             TripleDES tdes = TripleDES.Create();
@@ -2915,10 +2915,10 @@ namespace Lib_MP_Communication
             tdes.Mode = CipherMode.CBC;
             tdes.Padding = PaddingMode.None;
             tdes.IV = new byte[8];
-            tdes.CreateDecryptor().TransformBlock(byINT316, 0, byINT316.Length, byINT117, 0);
+            tdes.CreateDecryptor().TransformBlock(byEncryptedData, 0, byEncryptedData.Length, byDecryptedData, 0);
 
             for (int i = 0; i < i32Len; i++)
-                m_byReadData[i] = byINT117[i];
+                m_byReadData[i] = byDecryptedData[i];
 
             if (ImageTotalSize < ImagePackage)
                 m_i32ReadDataSize = ImageTotalSize;
@@ -2936,12 +2936,12 @@ namespace Lib_MP_Communication
             int i32Len = GetResponseDataLength(byResp, 1, 3, 4, m_byReadData.Length);
             IncreaseSSCWith1();
 
-            byte[] byINT316 = new byte[i32Len];
-            byte[] byINT117 = new byte[i32Len];
+            byte[] byEncryptedData = new byte[i32Len];
+            byte[] byDecryptedData = new byte[i32Len];
 
             for (int i = 0; i < i32Len; i++)
             {
-                byINT316[i] = byResp[i + 3];
+                byEncryptedData[i] = byResp[i + 3];
             }
 
             TripleDES tdes = TripleDES.Create();
@@ -2949,15 +2949,15 @@ namespace Lib_MP_Communication
             tdes.Mode = CipherMode.CBC;
             tdes.Padding = PaddingMode.None;
             tdes.IV = new byte[8];
-            tdes.CreateDecryptor().TransformBlock(byINT316, 0, byINT316.Length, byINT117, 0);
-            if (byINT117[1] + 2 > m_byReadData.Length)
+            tdes.CreateDecryptor().TransformBlock(byEncryptedData, 0, byEncryptedData.Length, byDecryptedData, 0);
+            if (byDecryptedData[1] + 2 > m_byReadData.Length)
                 throw new ArgumentException("Invalid response length.", "byResp");
-            m_i32ReadDataSize = byINT117[1] + 2;
+            m_i32ReadDataSize = byDecryptedData[1] + 2;
 
             for (int i = 0; i < 4; i++)
-                m_byReadData[i] = byINT117[i];
+                m_byReadData[i] = byDecryptedData[i];
 
-            return ReadData2(byINT117[1] + 2 - 4);
+            return ReadData2(byDecryptedData[1] + 2 - 4);
         }
 
         public byte[] AnalyzeRead2(byte[] byResp)
@@ -2965,12 +2965,12 @@ namespace Lib_MP_Communication
             int i32Len = GetResponseDataLength(byResp, 1, 3, 0, m_byReadData.Length - 4);
             IncreaseSSCWith1();
 
-            byte[] byINT316 = new byte[i32Len];
-            byte[] byINT117 = new byte[i32Len];
+            byte[] byEncryptedData = new byte[i32Len];
+            byte[] byDecryptedData = new byte[i32Len];
 
             for (int i = 0; i < i32Len; i++)
             {
-                byINT316[i] = byResp[i + 3];
+                byEncryptedData[i] = byResp[i + 3];
             }
 
             TripleDES tdes = TripleDES.Create();
@@ -2978,10 +2978,10 @@ namespace Lib_MP_Communication
             tdes.Mode = CipherMode.CBC;
             tdes.Padding = PaddingMode.None;
             tdes.IV = new byte[8];
-            tdes.CreateDecryptor().TransformBlock(byINT316, 0, byINT316.Length, byINT117, 0);
+            tdes.CreateDecryptor().TransformBlock(byEncryptedData, 0, byEncryptedData.Length, byDecryptedData, 0);
 
             for (int i = 0; i < i32Len; i++)
-                m_byReadData[i + 4] = byINT117[i];
+                m_byReadData[i + 4] = byDecryptedData[i];
 
             int i32CopySize = GetReadDataCopySize();
             byte[] Header = new byte[i32CopySize];
@@ -2992,15 +2992,15 @@ namespace Lib_MP_Communication
         public string ConvertFile1(byte[] byData)
         {
             byte[] byBit = new byte[40];
-            int l1 = 0;
+            int i32BitIndex = 0;
             for (int i = 0; i < 5; i++)
             {
                 for (int j = 0; j < 8; j++)
                 {
                     byte byMask = 0x01;
                     byMask <<= (7 - j);
-                    byBit[l1] = ((byData[i] & byMask) > 0) ? (byte)0x01 : (byte)0x00;
-                    l1++;
+                    byBit[i32BitIndex] = ((byData[i] & byMask) > 0) ? (byte)0x01 : (byte)0x00;
+                    i32BitIndex++;
                 }
             }
 
