@@ -153,8 +153,8 @@ namespace Lib_MP_Communication
         private byte[] byKS_ENC = new byte[16]; //Session Encryption Key
         private byte[] byKS_MAC = new byte[16]; //Session MAC Key
         private string m_strRNDICC;
-        private string m_strSCC;
-        private UInt64 m_i64SCC;
+        private string m_strSSC;
+        private UInt64 m_i64SSC;
         public int m_i32ReadDataSize = 0;
         private byte[] m_byReadData = new byte[256];
         private int ImageOffset;
@@ -2374,14 +2374,14 @@ namespace Lib_MP_Communication
 
         public void EPassport_Authenticate2(byte[] byAuthResp_Data)
         {
-            string strRNDIC1 = "";
-            string strKEnc = "0B4F80323EB3191CB04970CB4052790B";
-            string strKMac = "0B795240CB7049B01C19B33E32804F0B";
+            string strSSC = "";
+            string strKICC = "0B4F80323EB3191CB04970CB4052790B";
+            string strKIFD = "0B795240CB7049B01C19B33E32804F0B";
 
-            byte[] byKEnc = new byte[strKEnc.Length / 2];
-            byte[] byKMac = new byte[strKMac.Length / 2];
+            byte[] byKICC = new byte[strKICC.Length / 2];
+            byte[] byKIFD = new byte[strKIFD.Length / 2];
 
-            byte[] byKSeed = new byte[strKMac.Length / 2];
+            byte[] byKSeed = new byte[strKIFD.Length / 2];
 
             byte[] D1 = new byte[20];
             byte[] D2 = new byte[20];
@@ -2391,7 +2391,7 @@ namespace Lib_MP_Communication
             byte result;
             int i32result;
             byte[] byAuthResp_Decrypt = new byte[32];
-            byte[] byAuthResp_Encrypt = new byte[32];
+            byte[] byAuthResp_Plain = new byte[32];
 
             for (int i = 0; i < 32; i++)
             {
@@ -2404,34 +2404,34 @@ namespace Lib_MP_Communication
             tdes.Padding = PaddingMode.None;
             tdes.IV = new byte[8];
 
-            tdes.CreateDecryptor().TransformBlock(byAuthResp_Decrypt, 0, byAuthResp_Decrypt.Length, byAuthResp_Encrypt, 0);
+            tdes.CreateDecryptor().TransformBlock(byAuthResp_Decrypt, 0, byAuthResp_Decrypt.Length, byAuthResp_Plain, 0);
 
-            strKEnc = "";
+            strKICC = "";
             for (int i = 0; i < 16; i++)
             {
-                strKEnc += byAuthResp_Encrypt[i + 16].ToString("X2");
+                strKICC += byAuthResp_Plain[i + 16].ToString("X2");
             }
 
-            strRNDIC1 = "";
+            strSSC = "";
             for (int i = 0; i < 4; i++)
             {
-                strRNDIC1 += byAuthResp_Encrypt[i + 4].ToString("X2");
+                strSSC += byAuthResp_Plain[i + 4].ToString("X2");
             }
 
             for (int i = 0; i < 4; i++)
             {
-                strRNDIC1 += byAuthResp_Encrypt[i + 12].ToString("X2");
+                strSSC += byAuthResp_Plain[i + 12].ToString("X2");
             }
 
-            m_strSCC = strRNDIC1;
-            m_i64SCC = Convert.ToUInt64(m_strSCC, 16);
+            m_strSSC = strSSC;
+            m_i64SSC = Convert.ToUInt64(m_strSSC, 16);
 
-            for (int i = 0; i < strKEnc.Length / 2; i++)
+            for (int i = 0; i < strKICC.Length / 2; i++)
             {
-                byKEnc[i] = Convert.ToByte(strKEnc.Substring(i * 2, 2), 16);
-                byKMac[i] = Convert.ToByte(strKMac.Substring(i * 2, 2), 16);
-                byKSeed[i] = byKEnc[i];
-                byKSeed[i] ^= byKMac[i];
+                byKICC[i] = Convert.ToByte(strKICC.Substring(i * 2, 2), 16);
+                byKIFD[i] = Convert.ToByte(strKIFD.Substring(i * 2, 2), 16);
+                byKSeed[i] = byKICC[i];
+                byKSeed[i] ^= byKIFD[i];
             }
 
             SHA1 sha1 = new SHA1CryptoServiceProvider();
@@ -2610,47 +2610,47 @@ namespace Lib_MP_Communication
         {
             m_strRNDICC = strRNDICC;
 
-            string DG2 = "781723860C06C226";
-            string RND_IFD = "0B795240CB7049B01C19B33E32804F0B";
+            string RND_IFD = "781723860C06C226";
+            string K_IFD = "0B795240CB7049B01C19B33E32804F0B";
 
             byte[] hash;
 
-            string Source = DG2 + strRNDICC + RND_IFD;
+            string Source = RND_IFD + strRNDICC + K_IFD;
 
             byte[] Src1 = new byte[Source.Length / 2];
             byte[] Src2 = new byte[Source.Length / 2];
             SHA1 sha1 = new SHA1CryptoServiceProvider();
 
-            byte[] hash1 = new byte[16];
-            byte[] Key_1 = new byte[20];
-            byte[] Key_2 = new byte[20];
+            byte[] byKSeed = new byte[16];
+            byte[] D1 = new byte[20];
+            byte[] D2 = new byte[20];
 
             sha1.Initialize();
             hash = sha1.ComputeHash(Encoding.Default.GetBytes(strMRZ_Info));
 
-            MemCopy(hash1, hash, 16);
+            MemCopy(byKSeed, hash, 16);
 
             for (int i = 0; i < 20; i++)
-                Key_1[i] = 0x00;
-            Key_1[19] = 0x01;
+                D1[i] = 0x00;
+            D1[19] = 0x01;
 
-            MemCopy(Key_1, hash1, 16);
+            MemCopy(D1, byKSeed, 16);
 
-            hash = sha1.ComputeHash(Key_1);
-            byte tmp;
-            int i1;
+            hash = sha1.ComputeHash(D1);
+            byte result;
+            int i32result;
             for (int i = 0; i < 16; i++)
             {
-                tmp = hash[i];
-                tmp >>= 1;
-                i1 = 0;
+                result = hash[i];
+                result >>= 1;
+                i32result = 0;
                 for (int j = 0; j < 7; j++)
                 {
-                    if ((tmp & 1) == 1) i1++;
-                    tmp >>= 1;
+                    if ((result & 1) == 1) i32result++;
+                    result >>= 1;
                 }
 
-                if (i1 % 2 == 0)
+                if (i32result % 2 == 0)
                     hash[i] |= 0x01;
                 else
                     hash[i] &= 0xFE;
@@ -2659,25 +2659,25 @@ namespace Lib_MP_Communication
             MemCopy(KEnc, hash, 16);
 
             for (int i = 0; i < 20; i++)
-                Key_2[i] = 0x00;
-            Key_2[19] = 0x02;
+                D2[i] = 0x00;
+            D2[19] = 0x02;
 
-            MemCopy(Key_2, hash1, 16);
+            MemCopy(D2, byKSeed, 16);
 
-            hash = sha1.ComputeHash(Key_2);
+            hash = sha1.ComputeHash(D2);
 
             for (int i = 0; i < 16; i++)
             {
-                tmp = hash[i];
-                tmp >>= 1;
-                i1 = 0;
+                result = hash[i];
+                result >>= 1;
+                i32result = 0;
                 for (int j = 0; j < 7; j++)
                 {
-                    if ((tmp & 1) == 1) i1++;
-                    tmp >>= 1;
+                    if ((result & 1) == 1) i32result++;
+                    result >>= 1;
                 }
 
-                if (i1 % 2 == 0)
+                if (i32result % 2 == 0)
                     hash[i] |= 0x01;
                 else
                     hash[i] &= 0xFE;
@@ -2743,8 +2743,8 @@ namespace Lib_MP_Communication
 
         public void IncreaseSSCWith1()
         {
-            m_i64SCC++;
-            m_strSCC = m_i64SCC.ToString("X16");
+            m_i64SSC++;
+            m_strSSC = m_i64SSC.ToString("X16");
         }
 
         public byte[] SelectFile(string FileNo)
@@ -2769,7 +2769,7 @@ namespace Lib_MP_Communication
             strHeader = (strPaddingData + strDO87);
 
             IncreaseSSCWith1();
-            string strDataCheck = (m_strSCC + strHeader);
+            string strDataCheck = (m_strSSC + strHeader);
             byte[] byDataCheck = HexStringToByteArray(strDataCheck);
 
             string strCCTE = ByteArrayToHexString(CalculateMac(byDataCheck, byKS_MAC, true));
@@ -2792,7 +2792,7 @@ namespace Lib_MP_Communication
             IncreaseSSCWith1();
 
             strChecksumData = (strPaddingData + strPaddingHeader2);
-            strChecksumData2 = (m_strSCC + strChecksumData + "8000000000");
+            strChecksumData2 = (m_strSSC + strChecksumData + "8000000000");
             string strDO8E;
             string strCCTE = ByteArrayToHexString(CalculateMac(HexStringToByteArray(strChecksumData2), byKS_MAC, false));
             strDO8E = ("8E08" + strCCTE);
@@ -2813,7 +2813,7 @@ namespace Lib_MP_Communication
             IncreaseSSCWith1();
 
             strChecksumData = (strPaddingData + strPaddingHeader2);
-            strChecksumData2 = (m_strSCC + strChecksumData + "8000000000");
+            strChecksumData2 = (m_strSSC + strChecksumData + "8000000000");
             string strDO8E;
             string strCCTE = ByteArrayToHexString(CalculateMac(HexStringToByteArray(strChecksumData2), byKS_MAC, false));
             strDO8E = ("8E08" + strCCTE);
@@ -2838,7 +2838,7 @@ namespace Lib_MP_Communication
             IncreaseSSCWith1();
 
             strChecksumData = (strPaddingData + strPaddingHeader2);
-            strChecksumData2 = (m_strSCC + strChecksumData + "8000000000");
+            strChecksumData2 = (m_strSSC + strChecksumData + "8000000000");
             string strDO8E;
             string strCCTE = ByteArrayToHexString(CalculateMac(HexStringToByteArray(strChecksumData2), byKS_MAC, false));
             strDO8E = ("8E08" + strCCTE);
