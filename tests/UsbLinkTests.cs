@@ -66,6 +66,7 @@ namespace Lib_MP_Communication.Tests
             m_objReader.DisconnectToDeviceByUSB();
             Assert.False(m_objReader.bUSBStates);
         }
+
         [Fact]
         public void NothingIsLoggedWhenTheLogIsOff()
         {
